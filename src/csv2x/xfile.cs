@@ -51,7 +51,7 @@ namespace Rock_On
         }
         public void generate(E_MESH_BUILDER_XFILE_TYPE xfile_type, string out_dirctory)
         {
-            m_write_line_intf.AppendText("-------------- converting : " + m_old_file_name);
+            m_write_line_intf.AppendText("-------------- converting : " + m_old_file_name + "\r\n");
             if (m_xof_parser != null)
             {
                 m_xof_parser.parse_and_generate(out_dirctory);
@@ -64,8 +64,8 @@ namespace Rock_On
                 {
                     Directory.CreateDirectory(out_dirctory);
                 }
-                m_write_line_intf.AppendText("vertices : " + mb.get_vertex_count() + "\r\n" + "faces (triangle list) : " + mb.get_index_count() / 3);
-                m_write_line_intf.AppendText("generating .x file and .png textures...");
+                m_write_line_intf.AppendText("vertices : " + mb.get_vertex_count() + "\r\n" + "faces (triangle list) : " + mb.get_index_count() / 3 + "\r\n");
+                m_write_line_intf.AppendText("generating .x file and .png textures...\r\n");
                 mb.generate_model(m_file_name, out_dirctory, xfile_type);
             }
             m_write_line_intf.AppendText("-------------- completed. --------------\r\n");
@@ -79,7 +79,7 @@ namespace Rock_On
             string line;
             string[] words;
             string s;
-            m_write_line_intf.AppendText("analyzing structure file...");
+            m_write_line_intf.AppendText("analyzing structure file...\r\n");
 
             for (; ; )
             {
@@ -221,7 +221,7 @@ namespace Rock_On
                         break;
 
                     case "loadtexture":
-                        string file = Path.GetDirectoryName(m_full_path_and_file_name) + '\\' + words[1].Trim();
+                        string file = Path.Combine(Path.GetDirectoryName(m_full_path_and_file_name), words[1].Trim());
                         if (!File.Exists(file)) { break; }
                         mb.set_texture(file);
                         break;
@@ -323,7 +323,7 @@ namespace Rock_On
                         string out_tex_path = Path.Combine(destination_directory, out_tex_file);
                         if (is_inside_directory(destination_directory, out_tex_path))
                         {
-                            Bitmap bmp = new Bitmap(in_tex_file);
+                            Bitmap bmp = new Bitmap(new Bitmap(in_tex_file));
                             bmp.MakeTransparent(Color.Black);
                             bmp.Save(out_tex_path, ImageFormat.Png);
                             gs.Seek(0, SeekOrigin.Begin);
