@@ -9,6 +9,7 @@ using System.Drawing;
 using System.IO;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Globalization;
 
 namespace Rock_On
 {
@@ -28,7 +29,7 @@ namespace Rock_On
             m_full_path_and_file_name    = file_name;
             m_file_name             = Path.ChangeExtension(Path.GetFileName(m_full_path_and_file_name), ".x");
             m_old_file_name         = Path.GetFileName(m_full_path_and_file_name);
-            if (Path.GetExtension(file_name) == ".x")
+            if (Path.GetExtension(file_name).ToLower() == ".x")
             {
                 m_xof_parser = new xfile_parser(file_name);
             }
@@ -102,7 +103,7 @@ namespace Rock_On
 
                     try
                     {
-                        f[i] = float.Parse(words[i + 1].Trim());
+                        f[i] = float.Parse(words[i + 1].Trim(), CultureInfo.InvariantCulture);
                     }
                     catch (FormatException)
                     {
@@ -114,7 +115,7 @@ namespace Rock_On
                                 if (s[j] == ';')
                                 {
                                     s = s.Remove(j);
-                                    f[i] = float.Parse(s);
+                                    float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f[i]);
                                     break;
                                 }
                             }
@@ -148,11 +149,11 @@ namespace Rock_On
                             {
                                 break;
                             }
-                            if (words[index + 1].Trim() != "")
+                            if (words[index + 1].Split(';')[0].Trim() != "" && words[index].IndexOf(';') < 0)
                             {
                                 int[] temp = new int[index + 1];
                                 fs.CopyTo(temp, 0);
-                                temp[index] = int.Parse(words[index + 1].Trim());
+                                temp[index] = int.Parse(words[index + 1].Split(';')[0].Trim());
                                 fs = temp;
                                 index++;
                             }
@@ -173,11 +174,11 @@ namespace Rock_On
                             {
                                 break;
                             }
-                            if (words[index2 + 1].Trim() != "")
+                            if (words[index2 + 1].Split(';')[0].Trim() != "" && words[index2].IndexOf(';') < 0)
                             {
                                 int[] temp = new int[index2 + 1];
                                 fs2.CopyTo(temp, 0);
-                                temp[index2] = int.Parse(words[index2 + 1].Trim());
+                                temp[index2] = int.Parse(words[index2 + 1].Split(';')[0].Trim());
                                 fs2 = temp;
                                 index2++;
                             }
@@ -221,7 +222,7 @@ namespace Rock_On
                         break;
 
                     case "loadtexture":
-                        string file = Path.Combine(Path.GetDirectoryName(m_full_path_and_file_name), words[1].Trim());
+                        string file = Path.Combine(Path.GetDirectoryName(m_full_path_and_file_name), words[1].Split(';')[0].Trim());
                         if (!File.Exists(file)) { break; }
                         mb.set_texture(file);
                         break;
@@ -279,6 +280,13 @@ namespace Rock_On
             if (xof_mesh_list.Length > 0)
             {
                 xfile_save_mesh = write_template(ref out_xof_savefile, xof_mesh_list[0]);
+            }
+            else
+            {
+                out_xof_savefile.Save();
+                out_xof_savefile.Dispose();
+                xfile_manager.Dispose();
+                return;
             }
 
             XFileData[] xof_tex_list = find_template(xof_mesh_list[0],XFileGuid.MeshTextureCoords);

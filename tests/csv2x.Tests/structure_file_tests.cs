@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Microsoft.DirectX.Direct3D;
 using Xunit;
@@ -20,17 +21,20 @@ namespace csv2x.Tests
             string directory = test_files.new_directory();
             test_files.write_bitmap(Path.Combine(directory, "tex.bmp"));
             string log;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             XFileData mesh = convert(directory,
-                "; two parts\nCreateMeshBuilder\nCube, 1, 1, 1\nSetColor, 255, 0, 0\nTranslate, 10, 0, 0\n" +
+                "; two parts\nCreateMeshBuilder\nCube, 1, 1, 1\nSetColor, 255, 0, 0\nTranslate, 10.5, 0, 0\n" +
                 "CreateMeshBuilder,, ; second\nAddVertex, 0, 0, 0\nAddVertex, 0, 1, 0\nAddVertex, 1, 1, 0\nAddVertex, 1, 0, 0\n" +
-                "AddFace2, 0, 1, 2, 3\nLoadTexture, tex.bmp\nSetTextureCoordinates, 2, 1, 0.5\nSetDecalTransparentColor, 0, 0, 255\n", out log);
+                "AddFace2, 0, 1, 2, 3 ; both, sides\nAddFace, 0, 1, 2, 3 ; quad, front\nLoadTexture, tex.bmp ; decal\nSetTextureCoordinates, 2, 1, 0.5 ; uv\nSetDecalTransparentColor, 0, 0, 255\n", out log);
+            CultureInfo.CurrentCulture = culture;
 
-            Assert.Contains("\r\nvertices : 12\r\nfaces (triangle list) : 16\r\n", log);
+            Assert.Contains("\r\nvertices : 12\r\nfaces (triangle list) : 18\r\n", log);
             BinaryReader r = test_files.data(mesh);
             Assert.Equal(12, r.ReadInt32());
-            Assert.Equal(new float[] { 11, 1, -1 }, test_files.floats(r, 3));
+            Assert.Equal(new float[] { 11.5f, 1, -1 }, test_files.floats(r, 3));
             r.BaseStream.Position = 4 + 12 * 12;
-            Assert.Equal(16, r.ReadInt32());
+            Assert.Equal(18, r.ReadInt32());
             r = test_files.data(test_files.child(mesh, XFileGuid.MeshTextureCoords));
             r.BaseStream.Position = 4 + 10 * 8;
             Assert.Equal(new float[] { 1, 0.5f }, test_files.floats(r, 2));
