@@ -329,7 +329,7 @@ namespace Rock_On
                         string in_tex_file = Path.Combine(m_full_path, s);
                         string out_tex_file = Path.ChangeExtension(s, ".png");
                         string out_tex_path = Path.Combine(destination_directory, out_tex_file);
-                        if (is_inside_directory(destination_directory, out_tex_path))
+                        if (is_inside_directory(destination_directory, out_tex_path) && File.Exists(in_tex_file))
                         {
                             Bitmap bmp = new Bitmap(new Bitmap(in_tex_file));
                             bmp.MakeTransparent(Color.Black);
