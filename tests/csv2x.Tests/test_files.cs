@@ -6,6 +6,9 @@ using System.Windows.Forms;
 using Microsoft.DirectX.Direct3D;
 using Rock_On;
 
+//libgdiplus と fontconfig は並列に呼べない
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace csv2x.Tests
 {
     static class test_files
