@@ -50,24 +50,24 @@ namespace Rock_On
             }
             catch { return; }
         }
-        public void generate(E_MESH_BUILDER_XFILE_TYPE xfile_type, string out_dirctory)
+        public void generate(E_MESH_BUILDER_XFILE_TYPE xfile_type, string out_directory)
         {
             m_write_line_intf.AppendText("-------------- converting : " + m_old_file_name + "\r\n");
             if (m_xof_parser != null)
             {
-                m_xof_parser.parse_and_generate(out_dirctory);
+                m_xof_parser.parse_and_generate(out_directory);
             }
             else
             {
                 Rock_On.mesh_builder mb = parse_csv_file(new StringReader(m_old_structure_text));
                 //file check
-                if (!Directory.Exists(out_dirctory))
+                if (!Directory.Exists(out_directory))
                 {
-                    Directory.CreateDirectory(out_dirctory);
+                    Directory.CreateDirectory(out_directory);
                 }
                 m_write_line_intf.AppendText("vertices : " + mb.get_vertex_count() + "\r\n" + "faces (triangle list) : " + mb.get_index_count() / 3 + "\r\n");
                 m_write_line_intf.AppendText("generating .x file and .png textures...\r\n");
-                mb.generate_model(m_file_name, out_dirctory, xfile_type);
+                mb.generate_model(m_file_name, out_directory, xfile_type);
             }
             m_write_line_intf.AppendText("-------------- completed. --------------\r\n");
         }
