@@ -247,13 +247,13 @@ namespace Rock_On
     class xfile_parser
     {
         string m_full_path_and_name;
-        string m_full_path;
+        string m_directory;
         string m_file_name;
         public xfile_parser(string source_full_path_and_name)
         {
             m_full_path_and_name    = source_full_path_and_name;
             m_file_name             = Path.GetFileName(source_full_path_and_name);
-            m_full_path             = Path.GetDirectoryName(m_full_path_and_name);
+            m_directory             = Path.GetDirectoryName(m_full_path_and_name);
         }
         public void parse_and_generate(string destination_directory)
         {
@@ -326,7 +326,7 @@ namespace Rock_On
 
                         string s = gs.Read(false);
                         s = s.Remove(s.Length - 1);
-                        string in_tex_file = Path.Combine(m_full_path, s);
+                        string in_tex_file = Path.Combine(m_directory, s);
                         string out_tex_file = Path.ChangeExtension(s, ".png");
                         string out_tex_path = Path.Combine(destination_directory, out_tex_file);
                         if (is_inside_directory(destination_directory, out_tex_path) && File.Exists(in_tex_file))
