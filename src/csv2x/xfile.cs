@@ -374,23 +374,23 @@ namespace Rock_On
             }
             return out_children.ToArray();
         }
-        XFileSaveData write_template(ref XFileSaveObject xof_save_object, XFileData xof_parent_data)
+        XFileSaveData write_template(ref XFileSaveObject xof_save_object, XFileData xof_data)
         {
-            GraphicsStream stream = xof_parent_data.Lock();
+            GraphicsStream stream = xof_data.Lock();
             byte[] bs = new byte[stream.Length];
             stream.Read(bs, 0, bs.Length);
-            xof_parent_data.Unlock();
+            xof_data.Unlock();
 
-            return xof_save_object.AddDataObject(xof_parent_data.Type, string.Empty, Guid.Empty, bs);
+            return xof_save_object.AddDataObject(xof_data.Type, string.Empty, Guid.Empty, bs);
         }
-        XFileSaveData write_template(ref XFileSaveData xof_parent_save_data, XFileData xof_parent_data)
+        XFileSaveData write_template(ref XFileSaveData xof_parent_save_data, XFileData xof_data)
         {
-            GraphicsStream stream = xof_parent_data.Lock();
+            GraphicsStream stream = xof_data.Lock();
             byte[] bs = new byte[stream.Length];
             stream.Read(bs, 0, bs.Length);
-            xof_parent_data.Unlock();
+            xof_data.Unlock();
 
-            return xof_parent_save_data.AddDataObject(xof_parent_data.Type, string.Empty, Guid.Empty, bs);
+            return xof_parent_save_data.AddDataObject(xof_data.Type, string.Empty, Guid.Empty, bs);
         }
     }
 }
